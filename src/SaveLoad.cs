@@ -165,7 +165,7 @@ namespace server
             dynamic dataToSave = JsonConvert.SerializeObject(data, Formatting.None);
 
             // Create and open a file stream
-            using (FileStream stream = new FileStream(fullpath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write))
+            using (FileStream stream = new FileStream(fullpath, FileMode.Create, FileAccess.Write, FileShare.Write))
             {
                 // Create a stream writer to convert text to a data stream
                 using (StreamWriter writer = new StreamWriter(stream))
