@@ -74,16 +74,6 @@ namespace CitizenFX.Core
             return !(a == b);
         }
 
-        public override bool Equals(object obj)
-        {
-            return obj is Vector3 v && v == this;
-        }
-
-        public override int GetHashCode()
-        {
-            return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode();
-        }
-
         public override string ToString()
         {
             return string.Join(",", new[] { X, Y, Z }.Select(n => n.ToString(System.Globalization.CultureInfo.InvariantCulture)));
