@@ -61,8 +61,9 @@ namespace tests
             new Server().LoadPlayerData(alice);
 
             Assert.Contains("-> alice: Client:LoadData 5000 False", output.ToString());
-            Assert.Equal(5000f, (float)Saved("save.json")["player"][0]["money"]);
-            Assert.Equal("abc", (string)Saved("save.json")["player"][0]["identifier"]);
+            JToken saved = Saved("save.json")["player"][0];
+            Assert.Equal(5000f, (float)saved["money"]);
+            Assert.Equal("abc", (string)saved["identifier"]);
         }
 
         [Fact]
@@ -130,8 +131,9 @@ namespace tests
             new Server().GetTraffic(alice);
 
             Assert.Contains("-> all: Client:GetTraffic 1 1 1 1 True True True", output.ToString());
-            Assert.Equal(1f, (float)Saved("traffic.json")["PedDensity"]);
-            Assert.True((bool)Saved("traffic.json")["CarbageTrucks"]);
+            JToken saved = Saved("traffic.json");
+            Assert.Equal(1f, (float)saved["PedDensity"]);
+            Assert.True((bool)saved["CarbageTrucks"]);
         }
 
         [Fact]
