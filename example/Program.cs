@@ -55,3 +55,6 @@ while ((line = Console.ReadLine()) != null)
         Console.WriteLine(words[0] + ": " + e.InnerException);
     }
 }
+
+// The script saves changes that come within 3 s of a save when those 3 s are over: let that happen before stopping.
+System.Threading.Thread.Sleep(3500);

@@ -24,6 +24,7 @@ namespace server
         List<PlayerData> playerDatas = new List<PlayerData>();
 
         bool ReadyToSave = true;
+        bool SavePending = false;
         public Server()
         {
             path = GetResourcePath(GetCurrentResourceName());
@@ -34,6 +35,14 @@ namespace server
         public void SaveDataDone()
         {
             ReadyToSave = true;
+
+            if (SavePending)
+            {
+                // Save changes that came while waiting.
+                SavePending = false;
+                ReadyToSave = false;
+                SavePlayerData();
+            }
         }
 
         public void SavePlayerData()
@@ -47,7 +56,10 @@ namespace server
         [EventHandler("Server:GetData")]
         public void LoadPlayerData([FromSource] Player player)
         {
-            playerDatas = saveload.LoadPlayerData(path, playerFile);
+            if (!SavePending)
+            {
+                playerDatas = saveload.LoadPlayerData(path, playerFile);
+            }
             bool playerFound = false;
 
             try
@@ -85,6 +97,9 @@ namespace server
             {
                 ReadyToSave = false;
                 SavePlayerData();
+            } else
+            {
+                SavePending = true;
             }
 
         }
@@ -125,6 +140,11 @@ namespace server
 
         }
 
+        private bool IsAdmin(Player player)
+        {
+            return playerDatas.Any(p => p.identifier == GetPlayerIdentifier(player) && p.admin);
+        }
+
         [EventHandler("Server:AddMoney")]
         public void AddMoney([FromSource] Player player, string amount)
         {
@@ -151,6 +171,9 @@ namespace server
             {
                 ReadyToSave = false;
                 SavePlayerData();
+            } else
+            {
+                SavePending = true;
             }
 
         }
@@ -181,13 +204,21 @@ namespace server
             {
                 ReadyToSave = false;
                 SavePlayerData();
+            } else
+            {
+                SavePending = true;
             }
 
         }
 
         [EventHandler("Server:AddShop")]
-        public void AddShop(string type, Vector3 position)
+        public void AddShop([FromSource] Player player, string type, Vector3 position)
         {
+            if (!IsAdmin(player))
+            {
+                return;
+            }
+
             // Supported shop types
 
             List<string> supportedType = new List<string>() { "repairshop", "cardealer" };
@@ -314,8 +345,19 @@ namespace server
         }
 
         [EventHandler("Server:SetTraffic")]
-        public void SetTraffic(float TrafficMultiplier, float PedDensity, float RandomVehicles, float ParkedVehicles, bool Trains, bool Boats, bool CarbageTrucks)
+        public void SetTraffic([FromSource] Player player, float TrafficMultiplier, float PedDensity, float RandomVehicles, float ParkedVehicles, bool Trains, bool Boats, bool CarbageTrucks)
         {
+            if (!IsAdmin(player))
+            {
+                return;
+            }
+
+            if (traffic == null)
+            {
+                // If traffic file is missing
+                traffic = new Traffic();
+            }
+
             traffic.Boats = Boats;
             traffic.CarbageTrucks = CarbageTrucks;
             traffic.ParkedVehicles = ParkedVehicles;

@@ -4,6 +4,7 @@ using server;
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace tests
@@ -76,10 +77,16 @@ namespace tests
             Assert.Contains("-> alice: Client:LoadData 950 False", output.ToString());
             output.GetStringBuilder().Clear();
             server.AddMoney(alice, "lots");
-
             Assert.DoesNotContain("Client:LoadData", output.ToString());
             Assert.Contains("can't convert amount", output.ToString());
-            Assert.Equal(950f, (float)Saved("save.json")["player"][0]["money"]);
+
+            // Within the 3 s after a save: kept in memory, saved when the wait ends.
+            server.AddMoney(alice, "100");
+            output.GetStringBuilder().Clear();
+            server.LoadPlayerData(alice);
+            Assert.Contains("-> alice: Client:LoadData 1050 False", output.ToString());
+            Thread.Sleep(4000);
+            Assert.Equal(1050f, (float)Saved("save.json")["player"][0]["money"]);
         }
 
         [Fact]
@@ -96,12 +103,14 @@ namespace tests
         [Fact]
         public void AddShopAddsKnownTypesAndSetsSpawnNearby()
         {
+            SavePlayer(0, true);
             Server server = new Server();
 
-            server.AddShop("repairshop", new Vector3(10, 20, 30));
-            server.AddShop("cardealer", new Vector3(500, 20, 30));
-            server.AddShop("bank", new Vector3(10, 20, 30));
-            server.AddShop("spawn", new Vector3(15, 20, 30));
+            server.AddShop(alice, "repairshop", new Vector3(10, 20, 30));
+            server.AddShop(alice, "cardealer", new Vector3(500, 20, 30));
+            server.AddShop(alice, "bank", new Vector3(10, 20, 30));
+            server.AddShop(new Player("bob", "license:bob"), "cardealer", new Vector3(10, 20, 30));
+            server.AddShop(alice, "spawn", new Vector3(15, 20, 30));
 
             Assert.Contains("-> all: Client:GetShops repairshop 10,20,30\n", output.ToString().Replace("\r", ""));
             Assert.Contains("-> all: Client:GetShops repairshop 10,20,30 15,20,30", output.ToString());
@@ -140,8 +149,10 @@ namespace tests
         public void SetTrafficIsSentAfterRestart()
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "traffic.json"), "traffic.json");
+            SavePlayer(0, true);
 
-            new Server().SetTraffic(0.5f, 0.25f, 0.75f, 2, false, true, false);
+            new Server().SetTraffic(alice, 0.5f, 0.25f, 0.75f, 2, false, true, false);
+            new Server().SetTraffic(new Player("bob", "license:bob"), 1, 1, 1, 1, true, true, true);
             new Server().GetTraffic(alice, false);
 
             Assert.Contains("-> alice: Client:GetTraffic 0.5 0.25 0.75 2 False True False", output.ToString());
