@@ -3,7 +3,6 @@ using CitizenFX.Core.Native;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Dynamic;
 using static CitizenFX.Core.Native.API;
 using System.IO;
 
@@ -157,12 +156,12 @@ namespace server
 
         }
 
-        public async void SaveData(string path, string file, dynamic data, Action callback)
+        public async void SaveData(string path, string file, object data, Action callback)
         {
             string fullpath = Path.Combine(path, file);
 
             // Convert object to JSON string
-            dynamic dataToSave = JsonConvert.SerializeObject(data, Formatting.None);
+            string dataToSave = JsonConvert.SerializeObject(data, Formatting.None);
 
             // Create and open a file stream
             using (FileStream stream = new FileStream(fullpath, FileMode.Create, FileAccess.Write, FileShare.Write))

@@ -3,7 +3,6 @@ using CitizenFX.Core.Native;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Dynamic;
 using System.Linq;
 using static CitizenFX.Core.Native.API;
 
