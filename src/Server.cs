@@ -129,13 +129,7 @@ namespace server
                 }
             });
 
-            if (identifier != "")
-            {
-                return identifier;
-            } else
-            {
-                return identifier;
-            }
+            return identifier;
 
         }
 
@@ -251,9 +245,7 @@ namespace server
             }
             else if (type == "spawn")
             {
-                List<Shop> originalData = new List<Shop>();
-
-                originalData = saveload.LoadShopData(path, shopFile);
+                List<Shop> originalData = saveload.LoadShopData(path, shopFile);
 
                 // Find shops near spawnposition to be saved
                 List<Shop> closeShops = new List<Shop>();
@@ -288,9 +280,7 @@ namespace server
 
             // Send shops to sync with the player.
 
-            List<Shop> data = new List<Shop>();
-
-            data = saveload.LoadShopData(path, shopFile);
+            List<Shop> data = saveload.LoadShopData(path, shopFile);
             foreach (Shop shop in data)
             {
                 if (triggerforall)
@@ -310,26 +300,22 @@ namespace server
             if (traffic == null)
             {
                 // If traffic type is null
-                traffic = new Traffic();
-
                 traffic = saveload.LoadTrafficData(path, TrafficFile);
 
                 if (traffic == null)
                 {
                     // If traffic file is empty
-                    Traffic tmp = new Traffic();
+                    traffic = new Traffic();
 
-                    tmp.Boats = true;
-                    tmp.CarbageTrucks = true;
-                    tmp.ParkedVehicles = 1;
-                    tmp.PedDensity = 1;
-                    tmp.RandomVehicles = 1;
-                    tmp.TrafficMultiplier = 1;
-                    tmp.Trains = true;
+                    traffic.Boats = true;
+                    traffic.CarbageTrucks = true;
+                    traffic.ParkedVehicles = 1;
+                    traffic.PedDensity = 1;
+                    traffic.RandomVehicles = 1;
+                    traffic.TrafficMultiplier = 1;
+                    traffic.Trains = true;
 
-                    traffic = tmp;
-
-                    saveload.SaveData(path, TrafficFile, tmp, SaveDataDone);
+                    saveload.SaveData(path, TrafficFile, traffic, SaveDataDone);
                 }
             }
 
